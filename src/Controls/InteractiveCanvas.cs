@@ -80,11 +80,11 @@ namespace DoorbellLabelPrinter.Controls
 
         protected override void OnMouseWheel(MouseEventArgs e)
         {
-            // Only a plain Ctrl+wheel zooms; marking the event handled keeps AutoScroll from
-            // scrolling as well. Zoom steps by 0.1 and stays within 0.5 to 5.
+            // Only a plain Ctrl+wheel zooms; marking the event handled, where the args allow it,
+            // keeps AutoScroll from scrolling as well. Zoom steps by 0.1 and stays within 0.5 to 5.
             if (ModifierKeys == Keys.Control)
             {
-                ((HandledMouseEventArgs)e).Handled = true;
+                if (e is HandledMouseEventArgs he) he.Handled = true;
                 if (e.Delta > 0) ZoomFactor = Math.Min(5.0f, ZoomFactor + 0.1f);
                 else ZoomFactor = Math.Max(0.5f, ZoomFactor - 0.1f);
                 this.Invalidate(); ViewportChanged?.Invoke(this, EventArgs.Empty);
@@ -95,9 +95,9 @@ namespace DoorbellLabelPrinter.Controls
         protected override void OnMouseDown(MouseEventArgs e)
         {
             base.OnMouseDown(e);
-            // Clicking the canvas while the editor is open takes focus from it, which commits the
-            // edit before selection changes.
-            if (_editor.Visible) this.Focus();
+            // Clicking the canvas takes focus, so the wheel reaches it; while the editor is open
+            // this takes focus from it, which commits the edit before selection changes.
+            this.Focus();
 
             // Shift+left drag pans the view and skips all hit testing.
             if (ModifierKeys == Keys.Shift && e.Button == MouseButtons.Left)
