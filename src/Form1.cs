@@ -167,6 +167,8 @@ namespace DoorbellLabelPrinter
             pnlGlobalContent.Controls.Add(rowGlobalSplit);
             pnlGlobalContent.Controls.Add(rowGlobalLine);
 
+            // The selections match the cards as they are created, set before the handlers below.
+            cbGlobalFont.SelectedItem = "Arial"; cbGlobalSplit.SelectedIndex = (int)SplitStyle.Vertical; cbGlobalLineStyle.SelectedIndex = (int)CustomLineStyle.Dash;
             cbGlobalSplit.SelectedIndexChanged += OnGlobalPropsChanged;
             cbGlobalFont.SelectedIndexChanged += OnGlobalPropsChanged;
             numGlobalFontSize.ValueChanged += OnGlobalPropsChanged;
@@ -436,12 +438,12 @@ namespace DoorbellLabelPrinter
             else if (el != null)
             {
                 pnlCardProperties.Visible = false; pnlElementProperties.Visible = true;
-                // This takes the values already in the X/Y boxes, not el.X or el.Y. It clamps them
-                // so the element stays inside the card.
-                float lx = (float)numX.Value, ly = (float)numY.Value;
+                // This shows the element's own X and Y, clamped so the element stays inside the
+                // card.
+                float lx = el.X, ly = el.Y;
                 if (card != null)
                 {
-                    // For example, card width 86, element width 60 and box value 40 gives 26. If
+                    // For example, card width 86, element width 60 and X 40 gives 26. If
                     // the element is wider than the card, Min turns negative and Max lifts it to
                     // 0.
                     decimal cx = (decimal)Math.Max(0f, Math.Min(card.Width - el.Width, lx));

@@ -25,7 +25,14 @@ namespace DoorbellLabelPrinter.Models
         /// Flat row-major list: cell (r, c) is at index r * Cols + c, so the four defaults match
         /// the 2×2 default size.
         /// </summary>
+        [System.Xml.Serialization.XmlIgnore]
         public List<string> Cells { get; set; } = new List<string> { "" , "", "", "" };
+        /// <summary>
+        /// Cells are saved and loaded through this array: XmlSerializer sets an array whole, while
+        /// it would add loaded items to the four defaults of the list.
+        /// </summary>
+        [System.Xml.Serialization.XmlArray("Cells")]
+        public string[] CellsXml { get => Cells.ToArray(); set => Cells = new List<string>(value); }
 
         /// <summary>
         /// Resets to equal shares only when the count is wrong, e.g. 3 rows give 0.333 each; ratios
