@@ -24,9 +24,9 @@ namespace DoorbellLabelPrinter.Managers
             string engFile = Path.Combine(langFolder, "English.txt");
             // Ensures a default language file exists so the English fallback below always has a
             // file.
-            if (!File.Exists(engFile)) File.WriteAllText(engFile, "# English\nLanguage=Language\n", System.Text.Encoding.UTF8);
+            if (!File.Exists(engFile)) File.WriteAllText(engFile, "# English\nLanguage (&L)=Language (&L)\n", System.Text.Encoding.UTF8);
             string zhFile = Path.Combine(langFolder, "简体中文.txt");
-            if (!File.Exists(zhFile)) File.WriteAllText(zhFile, "Language=语言 (&L)\nFile (&F)=文件 (&F)\n", System.Text.Encoding.UTF8);
+            if (!File.Exists(zhFile)) File.WriteAllText(zhFile, "Language (&L)=语言 (&L)\nFile (&F)=文件 (&F)\n", System.Text.Encoding.UTF8);
             
             // 载入上次生成的缺失词条模板 (防止每次启动覆盖)
             string templateFile = Path.Combine(langFolder, "template.txt");
