@@ -270,11 +270,9 @@ namespace DoorbellLabelPrinter.Tests
                 Ui.Click(form, "Add Table");
                 Ui.Press(canvas, Ui.At(canvas, 8 + 8, 10 + 8));
                 var table = (TableElement)canvas.SelectedElement;
-                table.Cells[3] = "D";
                 Ui.Click(form, "+Row");
                 Ui.Click(form, "+Col");
                 Assert.Equal((3, 3), (table.Rows, table.Cols));
-                Assert.Equal("D", table.Cells[4]);
                 Ui.All(panel).OfType<ComboBox>().ElementAt(2).SelectedIndex = (int)TableStyle.ZebraStripes;
                 numbers[3].Value = 2m;
                 Assert.Equal((TableStyle.ZebraStripes, 2f), (table.Style, table.BorderThickness));

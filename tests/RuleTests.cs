@@ -70,6 +70,20 @@ namespace DoorbellLabelPrinter.Tests
         }
 
         [Fact]
+        public void EachLineStyleHasItsOwnPattern()
+        {
+            var patterns = System.Enum.GetValues(typeof(CustomLineStyle)).Cast<CustomLineStyle>().Select(style =>
+            {
+                using (var pen = new Pen(Color.Black, 2f))
+                {
+                    LabelModelHelper.ApplyLineStyleToPen(pen, style);
+                    return pen.DashStyle == System.Drawing.Drawing2D.DashStyle.Solid ? "solid" : string.Join(",", pen.DashPattern);
+                }
+            });
+            Assert.Equal(6, patterns.Distinct().Count());
+        }
+
+        [Fact]
         public void LanguageFileSplitsAtTheFirstEqualsSkipsCommentsAndFallsBackOnEmptyValues()
         {
             string file = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Languages", "Test.txt");
