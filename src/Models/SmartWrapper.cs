@@ -47,7 +47,8 @@ namespace DoorbellLabelPrinter.Models
                 k = lines.Count;
             }
 
-            for (int i = 0; i < lines.Count; i++) { result.Lines.Add(lines[i]); result.Rects.Add(Band(shape, w, h, pad, lineH, k, i)); }
+            result.Lines.AddRange(lines);
+            for (int i = 0; i < lines.Count; i++) result.Rects.Add(Band(shape, w, h, pad, lineH, k, i));
             return result;
         }
 
