@@ -580,7 +580,7 @@ namespace DoorbellLabelPrinter
                 // The whole design is printed as a single page.
                 ev.HasMorePages = false;
             };
-            if (new PrintDialog { Document = pd }.ShowDialog() == DialogResult.OK) pd.Print();
+            using (pd) using (var dialog = new PrintDialog { Document = pd }) if (dialog.ShowDialog() == DialogResult.OK) pd.Print();
         }
 
         private void SaveProject() { using (var d = new SaveFileDialog { Filter = "Label Project|*.lbl" }) { if (d.ShowDialog() == DialogResult.OK) { ProjectData.SaveToFile(d.FileName, _currentProject); MessageBox.Show(T("Saved successfully!")); } } }

@@ -31,9 +31,8 @@ namespace DoorbellLabelPrinter.Controls
         protected override void OnDrawItem(DrawItemEventArgs e)
         {
             if (e.Index < 0) return;
-            // A new SolidBrush is made on each item draw and never disposed.
-            if ((e.State & DrawItemState.Selected) == DrawItemState.Selected) e.Graphics.FillRectangle(new SolidBrush(HighlightColor), e.Bounds);
-            else e.Graphics.FillRectangle(new SolidBrush(BackColor), e.Bounds);
+            if ((e.State & DrawItemState.Selected) == DrawItemState.Selected) using (Brush back = new SolidBrush(HighlightColor)) e.Graphics.FillRectangle(back, e.Bounds);
+            else using (Brush back = new SolidBrush(BackColor)) e.Graphics.FillRectangle(back, e.Bounds);
             
             if (IsLineStylePreview)
             {
@@ -50,8 +49,8 @@ namespace DoorbellLabelPrinter.Controls
             {
                 string text = Items[e.Index].ToString();
                 using (Brush textBrush = new SolidBrush(ForeColor))
+                using (StringFormat sf = new StringFormat { LineAlignment = StringAlignment.Center })
                 {
-                    StringFormat sf = new StringFormat { LineAlignment = StringAlignment.Center };
                     e.Graphics.DrawString(text, Font, textBrush, new RectangleF(e.Bounds.X + 5, e.Bounds.Y, e.Bounds.Width, e.Bounds.Height), sf);
                 }
             }

@@ -44,10 +44,10 @@ namespace DoorbellLabelPrinter.Controls
         private bool _isDraggingElement = false;
         private Point _mouseLastPos;
         /// <summary>
-        /// Element position at mouse-down, in millimetres, restored when a drop is refused for
-        /// overlap.
+        /// Element position and size at mouse-down, in millimetres, restored when a drop is
+        /// refused for overlap.
         /// </summary>
-        private float _elStartMmX, _elStartMmY;
+        private float _elStartMmX, _elStartMmY, _elStartMmW, _elStartMmH;
 
         public InteractiveCanvas()
         {
@@ -145,7 +145,7 @@ namespace DoorbellLabelPrinter.Controls
                             if (!hitElement.IsSelected) { hitElement.IsSelected = true; changed = true; }
 
                             SelectedElement = hitElement; _dragInfo = hitInfo;
-                            _isDraggingElement = true; _mouseLastPos = e.Location; _elStartMmX = hitElement.X; _elStartMmY = hitElement.Y;
+                            _isDraggingElement = true; _mouseLastPos = e.Location; _elStartMmX = hitElement.X; _elStartMmY = hitElement.Y; _elStartMmW = hitElement.Width; _elStartMmH = hitElement.Height;
                             this.Invalidate(); if (changed) SelectionChanged?.Invoke(this, EventArgs.Empty);
                             return;
                         }
@@ -299,8 +299,8 @@ namespace DoorbellLabelPrinter.Controls
             if (_isPanning) { _isPanning = false; this.Cursor = Cursors.Default; }
 
             // The overlap check runs only on drop. It compares the element's millimetre rectangle
-            // with every other element on the card and restores only the position, so a resize
-            // that overlaps keeps its new size.
+            // with every other element on the card and restores the position and size, so a move
+            // or a resize that overlaps goes back.
             if (!AllowOverlap && _isDraggingElement && SelectedElement != null && SelectedCard != null)
             {
                 RectangleF selfRect = new RectangleF(SelectedElement.X, SelectedElement.Y, SelectedElement.Width, SelectedElement.Height);
@@ -318,6 +318,7 @@ namespace DoorbellLabelPrinter.Controls
                 {
                     MessageBox.Show("位置重叠，已退回原位！");
                     SelectedElement.X = _elStartMmX; SelectedElement.Y = _elStartMmY;
+                    SelectedElement.Width = _elStartMmW; SelectedElement.Height = _elStartMmH;
                     this.Invalidate(); SelectionChanged?.Invoke(this, EventArgs.Empty);
                 }
             }
@@ -346,6 +347,7 @@ namespace DoorbellLabelPrinter.Controls
                 if (absRect.Contains(e.Location))
                 {
                     _editingCard = SelectedCard; _editingField = region.TargetField; _editor.Tag = region.ElementRef; _editor.Bounds = Rectangle.Round(absRect);
+                    var oldFont = _editor.Font;
 
                     if (region.ElementRef is TextElement te)
                     {
@@ -371,6 +373,9 @@ namespace DoorbellLabelPrinter.Controls
                         _editor.Font = new Font(FontManager.GetFamily(SelectedCard.FontName), Math.Max(1f, SelectedCard.FontSizeMm * vt.Scale * 0.75f), FontStyle.Regular, GraphicsUnit.Pixel);
                         _editor.TextAlign = HorizontalAlignment.Center;
                     }
+                    // The font made for the previous edit is released once replaced; the font
+                    // inherited from the canvas before the first edit stays.
+                    if (oldFont != _editor.Font && oldFont != this.Font) oldFont.Dispose();
 
                     _editor.Visible = true; _editor.Focus(); _editor.SelectAll(); break;
                 }
@@ -403,9 +408,9 @@ namespace DoorbellLabelPrinter.Controls
             // in millimetres times scale.
             g.TranslateTransform(vt.OffX, vt.OffY);
             // A faint shadow 3 px down and right, drawn before the white sheet covers most of it.
-            g.FillRectangle(new SolidBrush(Color.FromArgb(20, 0, 0, 0)), 3, 3, 210 * vt.Scale, 297 * vt.Scale);
+            using (var shadow = new SolidBrush(Color.FromArgb(20, 0, 0, 0))) g.FillRectangle(shadow, 3, 3, 210 * vt.Scale, 297 * vt.Scale);
             g.FillRectangle(Brushes.White, 0, 0, 210 * vt.Scale, 297 * vt.Scale);
-            g.DrawRectangle(new Pen(Color.FromArgb(100, 100, 100), 1), 0, 0, 210 * vt.Scale, 297 * vt.Scale);
+            using (var border = new Pen(Color.FromArgb(100, 100, 100), 1)) g.DrawRectangle(border, 0, 0, 210 * vt.Scale, 297 * vt.Scale);
 
             var layoutPositions = Engine.LabelLayoutEngine.CalculateLayout(DataSource, IsTight, TemplateMode);
 
@@ -419,7 +424,7 @@ namespace DoorbellLabelPrinter.Controls
                 // only for the selected one.
                 if (TemplateMode == 3 || DataSource[i].IsSelected)
                 {
-                    g.DrawString($"[{pos.X:F1}, {pos.Y:F1}]", new Font("Arial", 6f), Brushes.Gray, pos.X * vt.Scale, (pos.Y - 2f) * vt.Scale);
+                    using (var caption = new Font("Arial", 6f)) g.DrawString($"[{pos.X:F1}, {pos.Y:F1}]", caption, Brushes.Gray, pos.X * vt.Scale, (pos.Y - 2f) * vt.Scale);
                 }
             }
             g.ResetTransform();

@@ -95,22 +95,24 @@ namespace DoorbellLabelPrinter.Managers
         // ★ 核心魔法：动态探针。如果找不到翻译，自动记录并输出模板
         public static string T(string engText)
         {
-            // An empty translation counts as missing, so template lines like "Key=" fall back to
-            // the English text.
-            if (dict.TryGetValue(engText, out string val) && !string.IsNullOrEmpty(val))
+            // Keys are looked up and logged as the files hold them: trimmed, with a line break
+            // written as "\n". An empty translation counts as missing, so template lines like
+            // "Key=" fall back to the English text.
+            string key = engText.Trim().Replace("\n", "\\n");
+            if (dict.TryGetValue(key, out string val) && !string.IsNullOrEmpty(val))
             {
                 return val;
             }
             
-            if (!missingKeys.Contains(engText))
+            if (!missingKeys.Contains(key))
             {
-                missingKeys.Add(engText);
+                missingKeys.Add(key);
                 try
                 {
                     string templateFile = Path.Combine(langFolder, "template.txt");
                     // Write errors are ignored; the key is still marked as logged, so it isn't
                     // retried this session.
-                    File.AppendAllText(templateFile, engText + "=\n", System.Text.Encoding.UTF8);
+                    File.AppendAllText(templateFile, key + "=\n", System.Text.Encoding.UTF8);
                 }
                 catch { }
             }
