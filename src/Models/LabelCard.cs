@@ -132,6 +132,7 @@ namespace DoorbellLabelPrinter.Models
                 g.DrawString(wrap.Lines[i], font, brush, new System.Drawing.RectangleF(
                     x + wrap.Rects[i].X, y + wrap.Rects[i].Y, wrap.Rects[i].Width, wrap.Rects[i].Height), wrap.Format);
             }
+            wrap.Format.Dispose();
         }
 
         /// <summary>

@@ -174,6 +174,7 @@ namespace DoorbellLabelPrinter.Models
                                 // offset by the cell's top-left corner.
                                 g.DrawString(wr.Lines[i], tFont, currentTextBrush, new RectangleF(curX + wr.Rects[i].X, curY + wr.Rects[i].Y, wr.Rects[i].Width, wr.Rects[i].Height), wr.Format);
                             }
+                            wr.Format.Dispose();
                         }
                         curX += cw;
                     }

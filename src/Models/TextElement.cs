@@ -31,6 +31,7 @@ namespace DoorbellLabelPrinter.Models
                     g.DrawString(wrap.Lines[i], useFont, brush, new System.Drawing.RectangleF(
                         px + wrap.Rects[i].X, py + wrap.Rects[i].Y, wrap.Rects[i].Width, wrap.Rects[i].Height), wrap.Format);
                 }
+                wrap.Format.Dispose();
             }
 
             // Drawn last so the dashed box and handle stay on top of the text.
