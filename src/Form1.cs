@@ -40,7 +40,7 @@ namespace DoorbellLabelPrinter
         private CheckBox chkOverlap;
         private FlowLayoutPanel pnlGlobalContent;
         private FlowLayoutPanel pnlMixedTools;
-        private FlowLayoutPanel pnlMode3Tools;
+        private FlowLayoutPanel pnlLB2Tools;
         private FlowLayoutPanel pnlCardProperties;
         private FlowLayoutPanel pnlElementProperties;
         private Panel rowGlobalSplit;
@@ -177,27 +177,27 @@ namespace DoorbellLabelPrinter
 
             // 排版工具
             pnlMixedTools = CreateSmartCard(panelControls, T("Label Design Tools"));
-            var btnAddType = CreateButton(T("+LB1x5"), 75, CardDark); btnAddType.Click += (_, __) => AddCardToMix(0);
-            var btnAddType2 = CreateButton(T("+LB2x5"), 75, CardDark); btnAddType2.Click += (_, __) => AddCardToMix(1);
-            var btnAddType3 = CreateButton(T("+LB2"), 75, CardDark); btnAddType3.Click += (_, __) => AddCardToMix(2);
-            pnlMixedTools.Controls.Add(CreateRow("", new Control[] { btnAddType, btnAddType2, btnAddType3 }));
+            var btnAddLB1x5 = CreateButton(T("+LB1x5"), 75, CardDark); btnAddLB1x5.Click += (_, __) => AddCardToMix(0);
+            var btnAddLB2x5 = CreateButton(T("+LB2x5"), 75, CardDark); btnAddLB2x5.Click += (_, __) => AddCardToMix(1);
+            var btnAddLB2 = CreateButton(T("+LB2"), 75, CardDark); btnAddLB2.Click += (_, __) => AddCardToMix(2);
+            pnlMixedTools.Controls.Add(CreateRow("", new Control[] { btnAddLB1x5, btnAddLB2x5, btnAddLB2 }));
             var btnSort = CreateButton(T("🔄 Auto Rearrange Space"), 240, Color.Teal); btnSort.Click += BtnAutoRearrange_Click;
             pnlMixedTools.Controls.Add(CreateRow("", new Control[] { btnSort }));
-            var btnElDel2 = CreateButton(T("❌ Delete Selected Label"), 240, Color.MistyRose);
-            btnElDel2.ForeColor = Color.DarkRed; btnElDel2.Click += BtnDeleteSelected_Click;
-            pnlMixedTools.Controls.Add(CreateRow("", new Control[] { btnElDel2 }));
+            var btnLabelDel = CreateButton(T("❌ Delete Selected Label"), 240, Color.MistyRose);
+            btnLabelDel.ForeColor = Color.DarkRed; btnLabelDel.Click += BtnDeleteSelected_Click;
+            pnlMixedTools.Controls.Add(CreateRow("", new Control[] { btnLabelDel }));
 
             // LB2 工具集
-            pnlMode3Tools = CreateSmartCard(panelControls, T("LB2 Label Tools"));
-            var btnAddText = CreateButton(T("Add Text"), 115, CardDark); btnAddText.Click += BtnAddMode3Text_Click;
+            pnlLB2Tools = CreateSmartCard(panelControls, T("LB2 Label Tools"));
+            var btnAddText = CreateButton(T("Add Text"), 115, CardDark); btnAddText.Click += BtnAddLB2Text_Click;
             var btnAddTable = CreateButton(T("Add Table"), 115, CardDark); btnAddTable.Click += (_, __) => AddFreeElement(new TableElement { X = 5, Y = 20, Width = 60, Height = 30, Rows = 2, Cols = 2 });
-            pnlMode3Tools.Controls.Add(CreateRow("", new Control[] { btnAddText, btnAddTable }));
+            pnlLB2Tools.Controls.Add(CreateRow("", new Control[] { btnAddText, btnAddTable }));
             chkOverlap = new CheckBox { Text = T("Allow Overlap"), ForeColor = Color.SkyBlue, Width = 240, Checked = true, Margin = new Padding(5, 5, 0, 0) };
             chkOverlap.CheckedChanged += (_, __) => _previewCanvas.AllowOverlap = chkOverlap.Checked;
-            pnlMode3Tools.Controls.Add(chkOverlap);
+            pnlLB2Tools.Controls.Add(chkOverlap);
             var btnElDel = CreateButton(T("Delete Element"), 240, Color.MistyRose);
             btnElDel.ForeColor = Color.DarkRed; btnElDel.Click += BtnDeleteSelected_Click;
-            pnlMode3Tools.Controls.Add(CreateRow("", new Control[] { btnElDel }));
+            pnlLB2Tools.Controls.Add(CreateRow("", new Control[] { btnElDel }));
 
             // 局部编辑
             pnlCardProperties = CreateSmartCard(panelControls, T("Selected Card Properties"));
@@ -334,7 +334,7 @@ namespace DoorbellLabelPrinter
             else _previewCanvas.DataSource = _currentProject.Mode3MixedCards;
         }
 
-        private void OnGlobalPropsChanged(object a, EventArgs aR)
+        private void OnGlobalPropsChanged(object _, EventArgs __)
         {
             if (_isUpdatingUI) return;
             // Arial is used when no font is selected.
@@ -371,7 +371,7 @@ namespace DoorbellLabelPrinter
 
             bool isDual = (cbMode.SelectedIndex == 1);
             rowGlobalSplit.Visible = isDual; rowGlobalLine.Visible = isDual;
-            pnlMode3Tools.Visible = false; pnlCardProperties.Visible = false; pnlElementProperties.Visible = false;
+            pnlLB2Tools.Visible = false; pnlCardProperties.Visible = false; pnlElementProperties.Visible = false;
             // A pool is filled to sheet capacity only while empty. Returning to a mode keeps its
             // existing cards, and the count reflects the tight setting at fill time.
             if (cbMode.SelectedIndex == 0 && _previewCanvas.DataSource.Count == 0) {
@@ -409,10 +409,7 @@ namespace DoorbellLabelPrinter
             if (_previewCanvas.DataSource.Count == 0) return;
             // Cards are ordered by area, largest first, and the layout follows list order.
             // List.Sort is not stable, so cards of equal area may swap places.
-            _previewCanvas.DataSource.Sort((a, b) => {
-                float ax = a.Width * a.Height; float ay = b.Width * b.Height;
-                return ay.CompareTo(ax);
-            });
+            _previewCanvas.DataSource.Sort((a, b) => (b.Width * b.Height).CompareTo(a.Width * a.Height));
             _previewCanvas.Invalidate();
         }
 
@@ -425,8 +422,8 @@ namespace DoorbellLabelPrinter
             var el = _previewCanvas.SelectedElement;
             var card = _previewCanvas.SelectedCard;
             // Text and table tools appear only for CardType 2 cards.
-            bool isMode3 = (card != null && card.CardType == 2);
-            pnlMode3Tools.Visible = isMode3;
+            bool isLB2 = (card != null && card.CardType == 2);
+            pnlLB2Tools.Visible = isLB2;
             if (card != null && el == null)
             {
                 pnlCardProperties.Visible = true; pnlElementProperties.Visible = false;
@@ -440,14 +437,13 @@ namespace DoorbellLabelPrinter
                 pnlCardProperties.Visible = false; pnlElementProperties.Visible = true;
                 // This shows the element's own X and Y, clamped so the element stays inside the
                 // card.
-                float lx = el.X, ly = el.Y;
                 if (card != null)
                 {
                     // For example, card width 86, element width 60 and X 40 gives 26. If
                     // the element is wider than the card, Min turns negative and Max lifts it to
                     // 0.
-                    decimal cx = (decimal)Math.Max(0f, Math.Min(card.Width - el.Width, lx));
-                    decimal cy = (decimal)Math.Max(0f, Math.Min(card.Height - el.Height, ly));
+                    decimal cx = (decimal)Math.Max(0f, Math.Min(card.Width - el.Width, el.X));
+                    decimal cy = (decimal)Math.Max(0f, Math.Min(card.Height - el.Height, el.Y));
                     // A second clamp keeps the value inside the box's own Minimum–Maximum, because
                     // assigning outside that range throws.
                     numX.Value = Math.Max(numX.Minimum, Math.Min(numX.Maximum, cx));
@@ -505,7 +501,7 @@ namespace DoorbellLabelPrinter
             _previewCanvas.Invalidate();
         }
 
-        private void BtnAddMode3Text_Click(object _, EventArgs __)
+        private void BtnAddLB2Text_Click(object _, EventArgs __)
         {
             if (_previewCanvas.SelectedCard != null && _previewCanvas.SelectedCard.CardType == 2) {
                 int textCount = 0;
@@ -518,7 +514,7 @@ namespace DoorbellLabelPrinter
 
         private void AddFreeElement(BaseElement newEl)
         {
-            // This expects a selected card. BtnAddMode3Text_Click checks for one before calling.
+            // This expects a selected card. BtnAddLB2Text_Click checks for one before calling.
             var card = _previewCanvas.SelectedCard;
             if (_previewCanvas.AllowOverlap) {
                 // This staggers new elements by 2 mm per existing element and wraps every 10. For
@@ -530,15 +526,15 @@ namespace DoorbellLabelPrinter
                 // Without overlap, this tries slots at X 5 and Y 5, 17, 29, 41, 53, 65. The
                 // element goes into the first slot it does not intersect. If no slot is free,
                 // nothing is added.
-                float curY = 5; bool c=false;
+                float curY = 5; bool added=false;
                 while (curY < 70) {
                     var cand = new RectangleF(5, curY, newEl.Width, newEl.Height);
-                    bool o = false;
-                    foreach(var ex in card.CustomElements) if(new RectangleF(ex.X, ex.Y, ex.Width, ex.Height).IntersectsWith(cand)) { o=true; break; }
-                    if(!o) { newEl.Y = curY; card.CustomElements.Add(newEl); c=true; break; }
+                    bool overlaps = false;
+                    foreach(var ex in card.CustomElements) if(new RectangleF(ex.X, ex.Y, ex.Width, ex.Height).IntersectsWith(cand)) { overlaps=true; break; }
+                    if(!overlaps) { newEl.Y = curY; card.CustomElements.Add(newEl); added=true; break; }
                     curY += 12;
                 }
-                if(c) _previewCanvas.Invalidate(); else MessageBox.Show(T("Not enough space or overlap detected!"));
+                if(added) _previewCanvas.Invalidate(); else MessageBox.Show(T("Not enough space or overlap detected!"));
             }
         }
 
