@@ -68,11 +68,11 @@ namespace DoorbellLabelPrinter.Controls
         /// </summary>
         private (float Scale, float OffX, float OffY) GetViewportTransform()
         {
-            float baseScale = Math.Min((this.Width - 40) / 210f, (this.Height - 40) / 297f);
+            float baseScale = Math.Min((this.Width - 40) / Engine.LabelLayoutEngine.A4WidthMm, (this.Height - 40) / Engine.LabelLayoutEngine.A4HeightMm);
             float finalScale = baseScale * ZoomFactor;
-            float Paper_W = 210f * finalScale; float Paper_H = 297f * finalScale;
-            float startX = (this.Width - Paper_W) / 2f + _panX;
-            float startY = (this.Height - Paper_H) / 2f + _panY;
+            float paperW = Engine.LabelLayoutEngine.A4WidthMm * finalScale; float paperH = Engine.LabelLayoutEngine.A4HeightMm * finalScale;
+            float startX = (this.Width - paperW) / 2f + _panX;
+            float startY = (this.Height - paperH) / 2f + _panY;
             return (finalScale, startX, startY);
         }
 
@@ -408,9 +408,9 @@ namespace DoorbellLabelPrinter.Controls
             // in millimetres times scale.
             g.TranslateTransform(vt.OffX, vt.OffY);
             // A faint shadow 3 px down and right, drawn before the white sheet covers most of it.
-            using (var shadow = new SolidBrush(Color.FromArgb(20, 0, 0, 0))) g.FillRectangle(shadow, 3, 3, 210 * vt.Scale, 297 * vt.Scale);
-            g.FillRectangle(Brushes.White, 0, 0, 210 * vt.Scale, 297 * vt.Scale);
-            using (var border = new Pen(Color.FromArgb(100, 100, 100), 1)) g.DrawRectangle(border, 0, 0, 210 * vt.Scale, 297 * vt.Scale);
+            using (var shadow = new SolidBrush(Color.FromArgb(20, 0, 0, 0))) g.FillRectangle(shadow, 3, 3, Engine.LabelLayoutEngine.A4WidthMm * vt.Scale, Engine.LabelLayoutEngine.A4HeightMm * vt.Scale);
+            g.FillRectangle(Brushes.White, 0, 0, Engine.LabelLayoutEngine.A4WidthMm * vt.Scale, Engine.LabelLayoutEngine.A4HeightMm * vt.Scale);
+            using (var border = new Pen(Color.FromArgb(100, 100, 100), 1)) g.DrawRectangle(border, 0, 0, Engine.LabelLayoutEngine.A4WidthMm * vt.Scale, Engine.LabelLayoutEngine.A4HeightMm * vt.Scale);
 
             var layoutPositions = Engine.LabelLayoutEngine.CalculateLayout(DataSource, IsTight, TemplateMode);
 

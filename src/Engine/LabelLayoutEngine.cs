@@ -71,8 +71,8 @@ namespace DoorbellLabelPrinter.Engine
             if (isTight) {
                 vGap = 0f; 
             } else {
-                if (hGap < 3.0f) hGap = 3.0f; 
-                if (vGap < 3.0f) vGap = 3.0f;
+                if (hGap < StandardGapMm) hGap = StandardGapMm; 
+                if (vGap < StandardGapMm) vGap = StandardGapMm;
             }
 
             for (int i = 0; i < cards.Count; i++)

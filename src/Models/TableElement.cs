@@ -105,13 +105,13 @@ namespace DoorbellLabelPrinter.Models
             float sw = Width * scale, sh = Height * scale;
             // FontSizeMm is scaled into pixels; the 0.1 floor keeps the Font constructor from
             // getting a zero or negative size at tiny zoom.
-            float fSizePt = Math.Max(0.1f, FontSizeMm * scale); 
+            float fSizePx = Math.Max(0.1f, FontSizeMm * scale); 
             float cPad = 0.5f * scale;
 
             // Inner lines are 60% of the border thickness but never thinner than 1 pixel.
             using (Pen bPen = new Pen(Color.Black, BorderThickness)) 
             using (Pen lPen = new Pen(Color.Black, Math.Max(1.0f, BorderThickness * 0.6f))) 
-            using (Font tFont = new Font(FontManager.GetFamily(FontName), fSizePt, FontStyle.Regular, GraphicsUnit.Pixel))
+            using (Font tFont = new Font(FontManager.GetFamily(FontName), fSizePx, FontStyle.Regular, GraphicsUnit.Pixel))
             using (Brush tBrush = new SolidBrush(Color.Black)) 
             using (Brush wBrush = new SolidBrush(Color.White))
             using (Brush zBrush = new SolidBrush(Color.FromArgb(235, 235, 235)))
