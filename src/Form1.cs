@@ -141,7 +141,7 @@ namespace DoorbellLabelPrinter
             };
             sidebar.Controls.Add(panelControls);
 
-            // Row 1: 选配
+            // 选配
             var gbSettings = CreateSmartCard(panelControls, T("Base Settings"));
             gbSettings.Controls.Add(CreateRow(T("Design Mode:"), new Control[] { cbMode = CreateCombo(new string[] { T("LB1x5 Nameplate"), T("LB2x5 Nameplate"), T("LB2 Label"), T("Mixed Label Design") }, 240) }));
             cbMode.SelectedIndexChanged += OnConfigChanged;
@@ -150,7 +150,7 @@ namespace DoorbellLabelPrinter
             chkTight.CheckedChanged += (_, __) => { _previewCanvas.IsTight = chkTight.Checked; _previewCanvas.Invalidate(); };
             gbSettings.Controls.Add(chkTight);
 
-            // Row 2: 全局
+            // 全局
             pnlGlobalContent = CreateSmartCard(panelControls, T("Global Default Settings"));
             string[] fontChoices = FontManager.AvailableFonts.ToArray();
             cbGlobalFont = CreateCombo(fontChoices, 145);

@@ -14,7 +14,7 @@ namespace DoorbellLabelPrinter.Controls
         public Color ArrowColor { get; set; } = Color.FromArgb(200, 200, 200);
         public Color HighlightColor { get; set; } = Color.FromArgb(0, 122, 204);
         
-        public bool IsLineStylePreview { get; set; } = false; // ★ 用于区分画文字还是画线段预览
+        public bool IsLineStylePreview { get; set; } = false; // 用于区分画文字还是画线段预览
 
         public DarkComboBox()
         {
@@ -36,7 +36,7 @@ namespace DoorbellLabelPrinter.Controls
             
             if (IsLineStylePreview)
             {
-                // ★ 渲染下拉预览：在列表项画一条带虚线/花纹的实线
+                // 渲染下拉预览：在列表项画一条带虚线/花纹的实线
                 CustomLineStyle style = (CustomLineStyle)e.Index;
                 using (Pen p = new Pen(ForeColor, 2f))
                 {

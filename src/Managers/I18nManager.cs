@@ -92,7 +92,7 @@ namespace DoorbellLabelPrinter.Managers
             }
         }
         
-        // ★ 核心魔法：动态探针。如果找不到翻译，自动记录并输出模板
+        // 核心魔法：动态探针。如果找不到翻译，自动记录并输出模板
         public static string T(string engText)
         {
             // Keys are looked up and logged as the files hold them: trimmed, with a line break
